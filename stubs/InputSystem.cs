@@ -26,8 +26,7 @@ namespace UnityEngine.InputSystem
     public sealed class InputActionMap
     {
         private readonly List<InputAction> actions = new List<InputAction>();
-        public string name { get; private set; }
-        public InputActionMap(string name) { this.name = name; }
+        public InputActionMap(string name) { }
         public InputAction AddAction(string name, InputActionType type = InputActionType.Value, string binding = null)
         {
             InputAction action = new InputAction(name, type, binding) { actionMap = this };
@@ -41,12 +40,11 @@ namespace UnityEngine.InputSystem
     {
         private readonly List<InputBinding> bindings = new List<InputBinding>();
         public string name { get; private set; }
-        public InputActionType type { get; private set; }
         public InputActionMap actionMap { get; internal set; }
         public bool enabled { get; private set; }
         public InputAction(string name = null, InputActionType type = InputActionType.Value, string binding = null)
         {
-            this.name = name; this.type = type;
+            this.name = name;
             if (binding != null) AddBinding(new InputBinding { path = binding });
         }
         public void AddBinding(InputBinding binding) { bindings.Add(binding); }
