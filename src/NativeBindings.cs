@@ -85,8 +85,8 @@ namespace CombatStatistics
         internal static string Display(InputAction action, KeyCode fallback)
         {
             if (!Ready || action == null) return fallback.ToString();
-            string keyboard = action.GetBindingDisplayString(0, default(InputBinding.DisplayStringOptions));
-            string gamepad = action.GetBindingDisplayString(1, default(InputBinding.DisplayStringOptions));
+            string keyboard = action.GetBindingDisplayString(0);
+            string gamepad = action.GetBindingDisplayString(1);
             if (!string.IsNullOrEmpty(keyboard)) return keyboard;
             // Shows "-" when both slots have been cleared.
             if (!string.IsNullOrEmpty(gamepad)) return gamepad;
