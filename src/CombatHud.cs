@@ -1,6 +1,7 @@
 using BepInEx.Configuration;
 using UnityEngine;
 using System;
+using System.Collections.Generic;
 
 namespace CombatStatistics
 {
@@ -237,7 +238,7 @@ namespace CombatStatistics
         }
         private void DrawSources()
         {
-            System.Collections.Generic.IReadOnlyList<CombatLog.SourceStat> stats = CombatLog.GetSources();
+            IReadOnlyList<CombatLog.SourceStat> stats = CombatLog.GetSources();
             if (stats.Count == 0) { Label(new Rect(13, 352, 310, 18), "No outgoing damage yet", normal); return; }
             // At most three sources are shown, at y 351, 367 and 383.
             for (int index = 0; index < Math.Min(3, stats.Count); index++)

@@ -11,7 +11,6 @@ namespace UnityEngine.InputSystem
 
     public struct InputBinding
     {
-        [Flags] public enum DisplayStringOptions { DontUseShortDisplayNames = 1, DontOmitDevice = 2, DontIncludeInteractions = 4, IgnoreBindingOverrides = 8 }
         public string path;
         public string overridePath;
         public string effectivePath { get { return overridePath ?? path; } }
@@ -50,7 +49,7 @@ namespace UnityEngine.InputSystem
         public void AddBinding(InputBinding binding) { bindings.Add(binding); }
         public void ApplyBindingOverride(int bindingIndex, string path) { InputBinding binding = bindings[bindingIndex]; binding.overridePath = path; bindings[bindingIndex] = binding; }
         /// <summary>The key's name, such as "F6"; "" for an empty binding.</summary>
-        public string GetBindingDisplayString(int bindingIndex, InputBinding.DisplayStringOptions options = 0)
+        public string GetBindingDisplayString(int bindingIndex)
         {
             string path = bindings[bindingIndex].effectivePath;
             if (string.IsNullOrEmpty(path)) return "";
